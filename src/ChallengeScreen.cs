@@ -79,7 +79,7 @@ public class ChallengeScreen : GameScreen {
         if (ScreenSystem.m_Instance.m_ControllerInput.m_ControllerInputAllowed)
         {
             m_PlayButton.GetComponent<ControllableElement>().m_Selected = true;
-            ScreenSystem.m_Instance.m_ControllerInput.UpdateElements(null, forceRebuild:true);
+            ScreenSystem.m_Instance.m_ControllerInput.UpdateElements(null, true);
 
             // Counted down once per Update. The extra forced rebuild therefore runs on the second
             // frame after the window closes.
@@ -423,7 +423,7 @@ public class ChallengeScreen : GameScreen {
 
 			if(m_UpdateElementsNeeded == 0)
 			{
-				ScreenSystem.m_Instance.m_ControllerInput.UpdateElements(null, forceRebuild:true);
+				ScreenSystem.m_Instance.m_ControllerInput.UpdateElements(null, true);
 			}
 		}
 	}

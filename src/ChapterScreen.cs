@@ -67,7 +67,7 @@ public class ChapterScreen : GameScreen {
 		AddChapter("Hard");
 		AddChapter("Expert");
 
-		string currenctChapterID = Player.GetCurrentChapter();
+		string currenctChapterID = Player.GetChapterID();
 		// An unknown chapter ID leaves m_CurrentChapter at its existing value.
 		if (currenctChapterID == "Beginner") m_CurrentChapter = 0;
 		if (currenctChapterID == "Easy") m_CurrentChapter = 1;

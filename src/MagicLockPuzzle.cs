@@ -780,7 +780,7 @@ public class MagicLockPuzzle : MonoBehaviour
 		if(!leftPin && rightPin)
 		{
 			//check right critera
-			if(rightRow == Block.ERowDefinition.Nothing)
+			if(rightRow == Block.ERowDefinition.Empty)
 			{
 				return false;
 			}
@@ -801,7 +801,7 @@ public class MagicLockPuzzle : MonoBehaviour
 		else if(leftPin && !rightPin)
 		{
 			//check left criteria
-			if(leftRow == Block.ERowDefinition.Nothing)
+			if(leftRow == Block.ERowDefinition.Empty)
 			{
 				return false;
 			}
@@ -820,7 +820,7 @@ public class MagicLockPuzzle : MonoBehaviour
 		{
 			// With pins on both sides, both halves must open toward the middle, and a large slider
 			// fits only against Both.
-			if(leftRow == Block.ERowDefinition.Nothing || rightRow == Block.ERowDefinition.Nothing)
+			if(leftRow == Block.ERowDefinition.Empty || rightRow == Block.ERowDefinition.Empty)
 			{
 				return false;
 			}
