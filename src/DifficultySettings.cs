@@ -324,13 +324,13 @@ public class DifficultySettings : MonoBehaviour
 	}
 
 	
-	static string[] premadeLevels_Difficulty_1;
-	static string[] premadeLevels_Difficulty_2;
-	static string[] premadeLevels_Difficulty_3;
-	static string[] premadeLevels_Difficulty_4;
-	static string[] premadeLevels_Difficulty_5;
-	static string[] premadeLevels_Difficulty_6;
-	static string[] premadeLevels_Difficulty_7;
+	static string[] premadeLevels_Difficulty_1 = { "20205cofUSEBUSEsUEEsULES****UEEE", "20104cpfRLES****USERUSEEUEEsURES", "20205ccdRSEBUEEE****UEEEUSESUsES", "20104cor****USESUSEERSEsRsERUEES", "20205ccaULESRsEsRSES****UsEsUREs" };
+	static string[] premadeLevels_Difficulty_2 = { "20205domfREEsUSEsUREE****RREsUsEE", "20104ddcm****UsEsREESRBELUsEEUSEE", "20306dcaoRsEs****UREBUEELRSERREEE", "20104dpafRSEBUSEs****UsESULESUsEs", "20407cmd****RsESREEsUEEEULERULEL" };
+	static string[] premadeLevels_Difficulty_3 = { "30205esoiuUSESUsEEUSEs****RRESREEEUsEBUsER", "30104erpdfREEEUSEE****RSESUsEsRBEsUSESUSES", "30104eimsd****UEEsUEEsRREBRsEEUREEUSEsUREs", "30508epogsUSERRSEsRRESUSEBUsERUSEE****RsEE", "30508ecfmaUsEs****USEBREEEUEEEUsEEUSERUEEE" };
+	static string[] premadeLevels_Difficulty_4 = { "30508feducpUERBUSEL****URsSUEsLUsSSRLLEUEEs", "30508fpnshq****URRsUsSLRLSRUsSsUSssRsLsUsEL", "30104fcrsauULssRLEs****USSSUsRsUSsRUSSsUsES", "30306fufnthUEREUsSsRSSSUEBEUEssUESs****USss", "30205frbdniUSSBULEsUsEEURBE****USEsUsEsULSS" };
+	static string[] premadeLevels_Difficulty_5 = { "30407fodsfeRSSEREssRsssUEEsRERE****RsEEUSRS", "30407fpaocqRSsSRsSs****RSEsULsLUBsRUsSSURRS", "30104fqtdreULBERSEE****REESUsBRRSssUSESUssR", "30508fanuroRSSRULRSRRSsRsSsUBEs****REEBRsss", "30407entaeRRBSRLRLUSRE****RSLSRSEERssSRSSE" };
+	static string[] premadeLevels_Difficulty_6 = { "40508gfqbwvkUSsS****RREEUSLERSssULREURESUSRRURssRSRs", "40710gmqdawoRsEEUsSERBEsRsSERSsRRssB****USEERESsRERB", "40609govxhceUESBRRsSRssLUsSSUsSsUsBsUESsRsSs****RSSL", "40811gxhkcrmRLRLUssEUESsUBSRUERRUESERsBs****UEESUBsS", "40407gagmxskRsESURERRERRRsSS****RLSsUsSSURSEUSssUSSs" };
+	static string[] premadeLevels_Difficulty_7 = { "40407gvpuifnRSSRULsLUsEsUESE****RSBBUsSLUBRsUSSSUsLs", "40306gnhrmtoRsSSRRss****RSRsUSsLUEBsUEBRUBsEUERSUEsE", "40407gexjmhcRRssRRsBRLSEUSssRESERRBSREsS****UBsSUESR", "40306ghkmjalUsLLURSRUsSSUBBLRRSS****UESEURBsRsssRESE", "40710gjluipvURESRBEsUsESRSsEUBEERSSsRssBUsRERssL****" };
 
 	
 	// Get a level from the set of premade challenge levels
