@@ -107,7 +107,16 @@ public static class Runner
 		}
 		if (found.Count == 0)
 		{
-			foreach (UILabel label in UnityEngine.Object.FindObjectsOfType(typeof(UILabel)))
+			StringBuilder stars = new StringBuilder();
+		foreach (UISprite sprite in UnityEngine.Object.FindObjectsOfType(typeof(UISprite)))
+		{
+			if (sprite.name.Contains("Star") && sprite.transform.parent.name != "Stars")
+			{
+				stars.Append(" " + sprite.name);
+			}
+		}
+		sb.AppendLine("stars shown:" + stars);
+		foreach (UILabel label in UnityEngine.Object.FindObjectsOfType(typeof(UILabel)))
 			{
 				Transform t = label.transform;
 				while (label.text == name && t != null && t.GetComponent<BoxCollider>() == null)
@@ -220,6 +229,15 @@ public static class Runner
 		ControllableElement selected = ScreenSystem.m_Instance != null ? ScreenSystem.m_Instance.m_ControllerInput.m_SelectedElement : null;
 		string where = selected != null && selected.GetComponent<Block>() != null ? " (cell" + selected.GetComponent<Block>().m_Index + ")" : string.Empty;
 		sb.AppendLine("highlight: " + (selected != null ? selected.name + where : "-"));
+		StringBuilder stars = new StringBuilder();
+		foreach (UISprite sprite in UnityEngine.Object.FindObjectsOfType(typeof(UISprite)))
+		{
+			if (sprite.name.Contains("Star") && sprite.transform.parent.name != "Stars")
+			{
+				stars.Append(" " + sprite.name);
+			}
+		}
+		sb.AppendLine("stars shown:" + stars);
 		foreach (UILabel label in UnityEngine.Object.FindObjectsOfType(typeof(UILabel)))
 		{
 			if (label.text.Trim().Length > 0)

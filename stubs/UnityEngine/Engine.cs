@@ -303,7 +303,7 @@ namespace UnityEngine
 			{
 				return true;
 			}
-			return type.IsSerializable;
+			return type.IsDefined(typeof(SerializableAttribute), false);
 		}
 
 		private static object CopyValue(object value, Dictionary<Object, Object> map)
