@@ -107,16 +107,7 @@ public static class Runner
 		}
 		if (found.Count == 0)
 		{
-			StringBuilder stars = new StringBuilder();
-		foreach (UISprite sprite in UnityEngine.Object.FindObjectsOfType(typeof(UISprite)))
-		{
-			if (sprite.name.Contains("Star") && sprite.transform.parent.name != "Stars")
-			{
-				stars.Append(" " + sprite.name);
-			}
-		}
-		sb.AppendLine("stars shown:" + stars);
-		foreach (UILabel label in UnityEngine.Object.FindObjectsOfType(typeof(UILabel)))
+			foreach (UILabel label in UnityEngine.Object.FindObjectsOfType(typeof(UILabel)))
 			{
 				Transform t = label.transform;
 				while (label.text == name && t != null && t.GetComponent<BoxCollider>() == null)
