@@ -12,6 +12,11 @@ public static class Prefabs
 
 	private static bool s_Registered;
 
+	/// <summary>
+	/// No script of the game opens this window; it is kept here for whoever does.
+	/// </summary>
+	public static GameObject RestorePurchaseWindowPrefab;
+
 	public static void Register()
 	{
 		if (s_Registered)
@@ -39,6 +44,7 @@ public static class Prefabs
 		Resources.Register("PuzzleElements/Pin_Slider_Right", PinSlider("Pin_Slider_Right"));
 
 		Resources.Register("UIElements/RateWindow", RateWindow());
+		RestorePurchaseWindowPrefab = RestorePurchaseWindow();
 		for (int i = 1; i <= 7; i++)
 		{
 			GameObject tutorial = Go("Tutorial_" + i);
@@ -511,7 +517,7 @@ public static class Prefabs
 		return root;
 	}
 
-	public static GameObject RestorePurchaseWindow()
+	private static GameObject RestorePurchaseWindow()
 	{
 		GameObject root = Go("RestorePurchaseWindow");
 		RestorePurchaseWindow window = root.AddComponent<RestorePurchaseWindow>();

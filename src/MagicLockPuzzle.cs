@@ -78,8 +78,8 @@ public class MagicLockPuzzle : MonoBehaviour
 		m_IsInit = true;
 
 		PuzzleLog("Initializing from string " + levelString);
-		PrepareAd();
 		m_Difficulty = new DifficultySettings.SDifficulty();
+		PrepareAd();
 
 		// Level code layout: char 0 = row count, chars 1-2 = three-star move limit, chars 3-4 =
 		// two-star limit, char 5 = pin count as a LETTERLOOKUP letter, then one letter per pin,
