@@ -34,6 +34,8 @@ public static class Runner
 	/// </summary>
 	public static void RunUntilIdle(float maxSeconds = 8f)
 	{
+		// Two frames first: a scene loaded at the end of one starts in the next.
+		Engine.Frame(FRAME);
 		Engine.Frame(FRAME);
 		for (float t = 0; t < maxSeconds && !Engine.QuitRequested && Busy(); t += FRAME)
 		{
