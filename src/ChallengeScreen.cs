@@ -133,8 +133,8 @@ public class ChallengeScreen : GameScreen {
 	/// </summary>
 	public static int GetRankForXP(int XP)
 	{
-		float rankDecimal = (Mathf.Sqrt((float)((4 * XP) + 225) / 100.0f) - 1.5f);
-		int rank = (int)Mathf.Min(999, rankDecimal);
+		double rankDecimal = (System.Math.Sqrt(((4 * XP) + 225) / 100.0) - 1.5);
+		int rank = (int)System.Math.Min(999, rankDecimal);
 		
 		return rank;
 	}
