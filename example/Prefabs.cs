@@ -472,26 +472,30 @@ public static class Prefabs
 		return root;
 	}
 
+	/// <summary>
+	/// A window with a text and two buttons, OK on the left and Cancel on the right.
+	/// </summary>
+	private static T Dialog<T>(string text, string okLabel, string okMethod, string cancelLabel) where T : MonoBehaviour
+	{
+		GameObject root = Go(typeof(T).Name);
+		T window = root.AddComponent<T>();
+		GameObject panel = Window(root, window);
+		Label(panel, "Text", text, 0, 100);
+		Button(panel, "OKButton", window, okMethod, -100, -100, okLabel);
+		Button(panel, "CancelButton", window, "CancelButton", 100, -100, cancelLabel);
+		return window;
+	}
+
 	private static GameObject QuitWindow()
 	{
-		GameObject root = Go("QuitWindow");
-		QuitWindow window = root.AddComponent<QuitWindow>();
-		GameObject panel = Window(root, window);
-		Label(panel, "Text", "Do you want to quit?", 0, 100);
-		Button(panel, "OKButton", window, "OKButton", -100, -100, "Yes");
-		Button(panel, "CancelButton", window, "CancelButton", 100, -100, "No");
-		return root;
+		return Dialog<QuitWindow>("Do you want to quit?", "Yes", "OKButton", "No").gameObject;
 	}
 
 	private static GameObject AnalyticsWindow()
 	{
-		GameObject root = Go("AnalyticsWindow");
-		AnalyticsWindow window = root.AddComponent<AnalyticsWindow>();
-		GameObject panel = Window(root, window);
-		Label(panel, "Text", "Turn off anonymous usage statistics?", 0, 100);
-		Button(panel, "OKButton", window, "OkButton", -100, -100, "Turn off");
-		window.m_CancelButton = Button(panel, "CancelButton", window, "CancelButton", 100, -100, "Keep on");
-		return root;
+		AnalyticsWindow window = Dialog<AnalyticsWindow>("Turn off anonymous usage statistics?", "Turn off", "OkButton", "Keep on");
+		window.m_CancelButton = window.transform.GetChild(1).GetChild(2).gameObject;
+		return window.gameObject;
 	}
 
 	private static GameObject LanguageWindow()
@@ -519,13 +523,7 @@ public static class Prefabs
 
 	private static GameObject RestorePurchaseWindow()
 	{
-		GameObject root = Go("RestorePurchaseWindow");
-		RestorePurchaseWindow window = root.AddComponent<RestorePurchaseWindow>();
-		GameObject panel = Window(root, window);
-		Label(panel, "Text", "Restore your purchases?", 0, 100);
-		Button(panel, "OKButton", window, "OkButton", -100, -100, "Restore");
-		Button(panel, "CancelButton", window, "CancelButton", 100, -100, "Cancel");
-		return root;
+		return Dialog<RestorePurchaseWindow>("Restore your purchases?", "Restore", "OkButton", "Cancel").gameObject;
 	}
 
 	private static GameObject DebugWindow()

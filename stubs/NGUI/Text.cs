@@ -153,15 +153,6 @@ public static class Localization
 		}
 	}
 
-	public static string[] knownLanguages
-	{
-		get
-		{
-			Load();
-			return s_Languages;
-		}
-	}
-
 	public static string Get(string key)
 	{
 		Load();

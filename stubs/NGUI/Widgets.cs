@@ -227,11 +227,8 @@ public class UIInput : MonoBehaviour
 
 public class UIPlaySound : MonoBehaviour
 {
-	public int playCount;
-
 	public void Play()
 	{
-		playCount++;
 	}
 }
 

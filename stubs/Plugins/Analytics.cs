@@ -1,6 +1,5 @@
 // Stand-in for the Google Universal Analytics client (not the client): the calls build a hit that
 // is written to the log; nothing is sent. analyticsDisabled stops the hits.
-using System.Collections.Generic;
 using UnityEngine;
 
 public class GoogleUniversalAnalytics
@@ -12,7 +11,6 @@ public class GoogleUniversalAnalytics
 	}
 
 	public bool analyticsDisabled;
-	public readonly List<string> sentHits = new List<string>();
 	private string m_Hit;
 
 	public void beginHit(HitType type)
@@ -66,7 +64,6 @@ public class GoogleUniversalAnalytics
 		{
 			return;
 		}
-		sentHits.Add(m_Hit);
 		Debug.Log("Analytics hit: " + m_Hit);
 		m_Hit = null;
 	}

@@ -99,11 +99,6 @@ namespace UnityEngine
 			Save();
 		}
 
-		public static bool HasKey(string key)
-		{
-			return s_Values.ContainsKey(key);
-		}
-
 		public static void DeleteAll()
 		{
 			s_Values.Clear();
@@ -127,7 +122,6 @@ namespace UnityEngine
 
 	public enum KeyCode
 	{
-		None,
 		Backspace,
 		Escape,
 		Space,
@@ -176,11 +170,6 @@ namespace UnityEngine
 			}
 			s_Pending.Clear();
 			s_Pending.AddRange(still);
-		}
-
-		public static bool GetKey(KeyCode key)
-		{
-			return s_Held.Contains(key);
 		}
 
 		public static bool GetKeyDown(KeyCode key)

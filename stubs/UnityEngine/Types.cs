@@ -158,9 +158,7 @@ namespace UnityEngine
 
 	public enum TextAnchor
 	{
-		UpperLeft,
 		UpperCenter,
-		UpperRight,
 	}
 
 	public static class Mathf
@@ -333,11 +331,9 @@ namespace UnityEngine
 	public class ParticleSystem : Component
 	{
 		public float startSize = 1f;
-		public bool isPlaying { get; private set; }
 
 		public void Play()
 		{
-			isPlaying = true;
 		}
 	}
 }
