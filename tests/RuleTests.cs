@@ -319,4 +319,29 @@ public class RuleTests
 		Play.Do("back");
 		Assert.Equal("ChallengeScreen", Play.Screen);
 	}
+
+	[Fact]
+	public void Localization_EveryKeyTheCodeAsksForReadsInBothLanguages()
+	{
+		Play.NewProfile();
+		List<string> keys = new List<string> { "Goal", "Level", "Solved", "Solved_In", "XP", "XP_Bonus", "Moves_SingularNom", "Moves_PluralNom", "Moves_SingularDativ", "Moves_PluralDativ", "Chapter_Beginner", "Chapter_Easy", "Chapter_Medium", "Chapter_Hard", "Chapter_Expert", "Challenge_NewLevel", "Challenge_NewRank", "Challenge_FinalRank", "LevelToNextTitle", "FB_NewRank_Header", "FB_NewRank_Content", "FB_NewRank_LinkText", "FB_NewTitle_Header", "FB_NewTitle_Content" };
+		for (int i = 1; i <= 10; i++)
+		{
+			keys.Add("Title_" + i);
+		}
+		ByteReader table = new ByteReader(((TextAsset)Resources.Load("Localization")).bytes);
+		Assert.Equal(new[] { "KEY", "English", "Spanish" }, new List<string>(table.ReadCSV()).ToArray());
+		for (BetterList<string> row = table.ReadCSV(); row != null; row = table.ReadCSV())
+		{
+			if (keys.Remove(row[0]))
+			{
+				Assert.True(row.size == 3 && row[1].Length > 0 && row[2].Length > 0, row[0]);
+			}
+		}
+		Assert.Empty(keys);
+		Localization.language = "Spanish";
+		Assert.Equal("Meta", Localization.Get("Goal"));
+		Assert.Equal("Missing_Key", Localization.Get("Missing_Key"));
+		Localization.language = "English";
+	}
 }
