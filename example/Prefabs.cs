@@ -428,7 +428,6 @@ public static class Prefabs
 		block.m_BumpTween = Tween<TweenPosition>(root, null, null, 0.15f);
 		block.m_BumpTween.from = new Vector3(0, -6, 0);
 		block.m_NoRotateTween = Tween<TweenPosition>(root, null, null, 0.1f);
-		block.m_NoRotateTween.style = UITweener.Style.Once;
 		block.m_BumpSFX = Audio(root);
 		block.m_BlockMove = Audio(root);
 		block.m_BlockFallIn = Audio(root);

@@ -2,6 +2,7 @@
 // commands into keys, touches, drags and typing, and tells what the screen shows.
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using System.Text;
 using UnityEngine;
 
@@ -231,7 +232,9 @@ public static class Runner
 			}
 		}
 		sb.AppendLine("stars shown:" + stars);
-		foreach (UILabel label in UnityEngine.Object.FindObjectsOfType(typeof(UILabel)))
+		// Top to bottom, then left to right, as the screen shows them.
+		List<UILabel> labels = new List<UILabel>((UILabel[])UnityEngine.Object.FindObjectsOfType(typeof(UILabel)));
+		foreach (UILabel label in labels.OrderBy(l => -l.transform.position.y).ThenBy(l => l.transform.position.x))
 		{
 			if (label.text.Trim().Length > 0)
 			{
