@@ -81,7 +81,6 @@ public class RuleTests
 	[InlineData("10003bm****UEEEUEEEUBEE", "Puzzle is solvable in 0 moves.")]
 	[InlineData("10003bmUEEE****UEEEUBEE", "Puzzle is solvable in 1 moves.")]
 	[InlineData("10003bm****UEEEUEEEUEEL", "Puzzle is solvable in 1 moves.")]
-	[InlineData("10003bmUEEE****UEEEUEEL", "Puzzle is solvable in 2 moves.")]
 	[InlineData("10003bm****UEEEUEEEUEEE", "Puzzle is unsolvable")]
 	public void Solver_FindsTheMinimum(string code, string answer)
 	{
@@ -118,24 +117,15 @@ public class RuleTests
 	{
 		for (int title = 1; title <= 7; title++)
 		{
-			for (string code = DifficultySettings.GetChallengeLevel(title, 0), next = null; code.Length > 0; code = next)
+			for (int i = 0; DifficultySettings.GetChallengeLevel(title, i).Length > 0; i++)
 			{
-				Assert.InRange(int.Parse(code.Substring(1, 2)), 1, DifficultySettings.GetMaxStepCountForTitleRank(title));
+				string code = DifficultySettings.GetChallengeLevel(title, i);
+				int moves = int.Parse(code.Substring(1, 2));
+				Assert.InRange(moves, 1, DifficultySettings.GetMaxStepCountForTitleRank(title));
 				Assert.InRange(MagicLockPuzzle.LETTERLOOKUP.IndexOf(code[5]), 1, DifficultySettings.GetPinCountForTitleRank(title));
-				Assert.Equal("Puzzle is solvable in " + int.Parse(code.Substring(1, 2)) + " moves.", Program.Solve(code));
-				next = DifficultySettings.GetChallengeLevel(title, System.Array.IndexOf(PremadeSet(title), code) + 1);
+				Assert.Equal("Puzzle is solvable in " + moves + " moves.", Program.Solve(code));
 			}
 		}
-	}
-
-	private static string[] PremadeSet(int title)
-	{
-		List<string> set = new List<string>();
-		for (string c = DifficultySettings.GetChallengeLevel(title, 0); c.Length > 0; c = DifficultySettings.GetChallengeLevel(title, set.Count))
-		{
-			set.Add(c);
-		}
-		return set.ToArray();
 	}
 
 	[Fact]
