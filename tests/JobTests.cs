@@ -310,6 +310,11 @@ public class JobTests
 		}
 		Assert.Equal("10205bmUSESUBEsUsEs****", DifficultySettings.GetDifficulty("Beginner", 0).m_LevelString);
 		Assert.Equal(string.Empty, DifficultySettings.GetDifficulty("Hard", 0).m_LevelString);
+		for (int i = 0; i < 20; i++)
+		{
+			string code = DifficultySettings.GetDifficulty("Beginner", i).m_LevelString;
+			Assert.Equal("Puzzle is solvable in " + int.Parse(code.Substring(1, 2)) + " moves.", Program.Solve(code));
+		}
 		PlayerPrefs.SetInt("ChallengeXP", ChallengeScreen.GetTotalXPNeededForRank(500));
 		Assert.Same(DifficultySettings.GetDifficulty("Hard", 10), DifficultySettings.GetDifficulty("ChallengeMode", 0));
 	}
