@@ -64,12 +64,22 @@ public static class Prefabs
 
 	// ---- Screens ------------------------------------------------------------------------------
 
+	/// <summary>
+	/// A screen's root: its panel, its script and the script's fade tweens.
+	/// </summary>
+	private static T NewScreen<T>(string name) where T : GameScreen
+	{
+		GameObject root = Go(name);
+		root.AddComponent<UIPanel>();
+		T screen = root.AddComponent<T>();
+		ScreenTweens(root, screen);
+		return screen;
+	}
+
 	private static GameObject MainMenuScreen()
 	{
-		GameObject root = Go("Screen_MainMenu");
-		root.AddComponent<UIPanel>();
-		MainMenu menu = root.AddComponent<MainMenu>();
-		ScreenTweens(root, menu);
+		MainMenu menu = NewScreen<MainMenu>("Screen_MainMenu");
+		GameObject root = menu.gameObject;
 
 		GameObject logo = Go("Logo", root, 0, 400);
 		menu.m_LogoContainer = logo;
@@ -105,10 +115,8 @@ public static class Prefabs
 
 	private static GameObject ChapterScreen()
 	{
-		GameObject root = Go("Screen_Chapters");
-		root.AddComponent<UIPanel>();
-		ChapterScreen screen = root.AddComponent<ChapterScreen>();
-		ScreenTweens(root, screen);
+		ChapterScreen screen = NewScreen<ChapterScreen>("Screen_Chapters");
+		GameObject root = screen.gameObject;
 
 		GameObject container = Go("ChapterContainer", root);
 		screen.m_ChapterContainer = container.AddComponent<UIWidget>();
@@ -135,10 +143,8 @@ public static class Prefabs
 
 	private static GameObject LevelScreen()
 	{
-		GameObject root = Go("Screen_Levels");
-		root.AddComponent<UIPanel>();
-		LevelScreen screen = root.AddComponent<LevelScreen>();
-		ScreenTweens(root, screen);
+		LevelScreen screen = NewScreen<LevelScreen>("Screen_Levels");
+		GameObject root = screen.gameObject;
 
 		GameObject grid = Go("LevelGrid", root, -250, 300);
 		screen.m_LevelGrid = grid.AddComponent<UIGrid>();
@@ -167,10 +173,8 @@ public static class Prefabs
 
 	private static GameObject PuzzleScreen()
 	{
-		GameObject root = Go("Screen_Puzzle");
-		root.AddComponent<UIPanel>();
-		PuzzleScreen screen = root.AddComponent<PuzzleScreen>();
-		ScreenTweens(root, screen);
+		PuzzleScreen screen = NewScreen<PuzzleScreen>("Screen_Puzzle");
+		GameObject root = screen.gameObject;
 
 		GameObject puzzleGo = Go("Puzzle", root);
 		MagicLockPuzzle puzzle = puzzleGo.AddComponent<MagicLockPuzzle>();
@@ -293,10 +297,8 @@ public static class Prefabs
 
 	private static GameObject ChallengeScreen()
 	{
-		GameObject root = Go("Screen_Challenge");
-		root.AddComponent<UIPanel>();
-		ChallengeScreen screen = root.AddComponent<ChallengeScreen>();
-		ScreenTweens(root, screen);
+		ChallengeScreen screen = NewScreen<ChallengeScreen>("Screen_Challenge");
+		GameObject root = screen.gameObject;
 
 		screen.m_RankNumber = Label(root, "RankNumber", "", 0, 400);
 		screen.m_RankTitle = Label(root, "RankTitle", "", 0, 350);
@@ -339,10 +341,8 @@ public static class Prefabs
 
 	private static GameObject PurchaseScreen()
 	{
-		GameObject root = Go("Screen_PurchaseFullGame");
-		root.AddComponent<UIPanel>();
-		PurchaseFullGameScreen screen = root.AddComponent<PurchaseFullGameScreen>();
-		ScreenTweens(root, screen);
+		PurchaseFullGameScreen screen = NewScreen<PurchaseFullGameScreen>("Screen_PurchaseFullGame");
+		GameObject root = screen.gameObject;
 
 		GameObject logo = Go("Logo", root, 0, 400);
 		screen.m_LogoPositionTween = Slide(logo, 0, 300);
@@ -363,10 +363,8 @@ public static class Prefabs
 
 	private static GameObject NewRankScreen()
 	{
-		GameObject root = Go("Screen_NewRank");
-		root.AddComponent<UIPanel>();
-		NewRankScreen screen = root.AddComponent<NewRankScreen>();
-		ScreenTweens(root, screen);
+		NewRankScreen screen = NewScreen<NewRankScreen>("Screen_NewRank");
+		GameObject root = screen.gameObject;
 
 		screen.m_RankDisplay = Go("RankDisplay", root, 0, 250);
 		screen.m_TweenScaleIn = Tween<TweenScale>(screen.m_RankDisplay);

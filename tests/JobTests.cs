@@ -134,8 +134,7 @@ public class JobTests
 		MagicLockPuzzle puzzle = Play.Find<MagicLockPuzzle>();
 		puzzle.PrintCurrentLevelAsString();
 		string code = puzzle.m_LevelStringLabel.value;
-		Assert.Equal("Puzzle is solvable in " + int.Parse(code.Substring(1, 2)) + " moves.", Program.Solve(code));
-		Assert.Equal(int.Parse(code.Substring(1, 2)) + 3, int.Parse(code.Substring(3, 2)));
+		Assert.Equal(Play.AssertSolvesInItsGoal(code) + 3, int.Parse(code.Substring(3, 2)));
 	}
 
 	[Fact]
@@ -312,8 +311,7 @@ public class JobTests
 		Assert.Equal(string.Empty, DifficultySettings.GetDifficulty("Hard", 0).m_LevelString);
 		for (int i = 0; i < 20; i++)
 		{
-			string code = DifficultySettings.GetDifficulty("Beginner", i).m_LevelString;
-			Assert.Equal("Puzzle is solvable in " + int.Parse(code.Substring(1, 2)) + " moves.", Program.Solve(code));
+			Play.AssertSolvesInItsGoal(DifficultySettings.GetDifficulty("Beginner", i).m_LevelString);
 		}
 		PlayerPrefs.SetInt("ChallengeXP", ChallengeScreen.GetTotalXPNeededForRank(500));
 		Assert.Same(DifficultySettings.GetDifficulty("Hard", 10), DifficultySettings.GetDifficulty("ChallengeMode", 0));

@@ -65,6 +65,16 @@ public static class Play
 		return Find<MagicLockPuzzle>();
 	}
 
+	/// <summary>
+	/// The solver screen's answer for the code is the code's three-star goal, which it returns.
+	/// </summary>
+	public static int AssertSolvesInItsGoal(string code)
+	{
+		int moves = int.Parse(code.Substring(1, 2));
+		Assert.Equal("Puzzle is solvable in " + moves + " moves.", Program.Solve(code));
+		return moves;
+	}
+
 	public static void SetSessionGames(string field, int games)
 	{
 		typeof(MagicLockPuzzle).GetField(field, BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, games);

@@ -104,12 +104,13 @@ public class RuleTests
 		Play.Do("tap BackButton", "tap PlayButton");
 		puzzle = Play.Find<MagicLockPuzzle>();
 		puzzle.PrintCurrentLevelAsString();
-		string code = puzzle.m_LevelStringLabel.value;
-		int title = ChallengeScreen.GetTitleIdxLevelForRank(rank);
-		int moves = int.Parse(code.Substring(1, 2));
-		Assert.InRange(moves, 1, DifficultySettings.GetMaxStepCountForTitleRank(title));
+		AssertWithinTitleLimits(puzzle.m_LevelStringLabel.value, ChallengeScreen.GetTitleIdxLevelForRank(rank));
+	}
+
+	private static void AssertWithinTitleLimits(string code, int title)
+	{
+		Assert.InRange(Play.AssertSolvesInItsGoal(code), 1, DifficultySettings.GetMaxStepCountForTitleRank(title));
 		Assert.InRange(MagicLockPuzzle.LETTERLOOKUP.IndexOf(code[5]), 1, DifficultySettings.GetPinCountForTitleRank(title));
-		Assert.Equal("Puzzle is solvable in " + moves + " moves.", Program.Solve(code));
 	}
 
 	[Fact]
@@ -119,11 +120,7 @@ public class RuleTests
 		{
 			for (int i = 0; DifficultySettings.GetChallengeLevel(title, i).Length > 0; i++)
 			{
-				string code = DifficultySettings.GetChallengeLevel(title, i);
-				int moves = int.Parse(code.Substring(1, 2));
-				Assert.InRange(moves, 1, DifficultySettings.GetMaxStepCountForTitleRank(title));
-				Assert.InRange(MagicLockPuzzle.LETTERLOOKUP.IndexOf(code[5]), 1, DifficultySettings.GetPinCountForTitleRank(title));
-				Assert.Equal("Puzzle is solvable in " + moves + " moves.", Program.Solve(code));
+				AssertWithinTitleLimits(DifficultySettings.GetChallengeLevel(title, i), title);
 			}
 		}
 	}
