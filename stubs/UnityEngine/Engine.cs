@@ -180,8 +180,8 @@ namespace UnityEngine
 		}
 
 		/// <summary>
-		/// Calls a method without parameters by name. An exception is logged and the frame goes on,
-		/// as in the engine.
+		/// Calls a method by name (with arg when it takes one). An exception is logged and the frame
+		/// goes on, as in the engine.
 		/// </summary>
 		internal static object Call(object target, string name, object arg = null)
 		{

@@ -2,7 +2,6 @@
 // written from what the game's scripts call. See Engine.cs for the frame loop.
 using System;
 using System.Collections.Generic;
-using System.Reflection;
 
 namespace UnityEngine
 {
@@ -211,11 +210,7 @@ namespace UnityEngine
 		{
 			foreach (Component c in m_Components.ToArray())
 			{
-				MethodInfo m = Engine.FindMethod(c.GetType(), methodName, value);
-				if (m != null)
-				{
-					m.Invoke(c, m.GetParameters().Length == 1 ? new object[] { value } : null);
-				}
+				Engine.Call(c, methodName, value);
 			}
 		}
 	}
