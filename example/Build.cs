@@ -133,8 +133,9 @@ public static class Build
 		fade.to = 0f;
 		GameObject panel = Go("Window", root);
 		Set(window, "m_TweenOutDarkLayer", fade);
-		Set(window, "m_TweenOutWindow", Slide(panel, 0, 0));
-		((TweenPosition)Get(window, "m_TweenOutWindow")).to = new Vector3(0, -1500, 0);
+		TweenPosition slide = Tween<TweenPosition>(panel);
+		slide.to = new Vector3(0, -1500, 0);
+		Set(window, "m_TweenOutWindow", slide);
 		Set(window, "m_WhooshSFX", root.AddComponent<UIPlaySound>());
 		return panel;
 	}
@@ -142,10 +143,5 @@ public static class Build
 	public static void Set(object target, string field, object value)
 	{
 		target.GetType().GetField(field, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic).SetValue(target, value);
-	}
-
-	public static object Get(object target, string field)
-	{
-		return target.GetType().GetField(field, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic).GetValue(target);
 	}
 }

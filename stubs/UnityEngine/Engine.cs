@@ -20,7 +20,7 @@ namespace UnityEngine
 		/// </summary>
 		public static Action<string> SceneBuilder;
 		public static bool QuitRequested;
-		public static int FrameCount;
+		internal static int FrameCount;
 
 		private static readonly List<GameObject> s_Objects = new List<GameObject>();
 		private static readonly HashSet<Component> s_Awoken = new HashSet<Component>();
