@@ -78,8 +78,8 @@ public class MagicLockPuzzle : MonoBehaviour
 		m_IsInit = true;
 
 		PuzzleLog("Initializing from string " + levelString);
-		m_Difficulty = new DifficultySettings.SDifficulty();
 		PrepareAd();
+		m_Difficulty = new DifficultySettings.SDifficulty();
 
 		// Level code layout: char 0 = row count, chars 1-2 = three-star move limit, chars 3-4 =
 		// two-star limit, char 5 = pin count as a LETTERLOOKUP letter, then one letter per pin,
@@ -652,15 +652,14 @@ public class MagicLockPuzzle : MonoBehaviour
 						valid = false;
 					}
 					
-					
-					//update lastDirection
-					lastDirection = direction + 2;
-					if(lastDirection > 3)
-					{
-						lastDirection -= 4;
-					}
-					
 				}while(!valid);
+				
+				//update lastDirection
+				lastDirection = direction + 2;
+				if(lastDirection > 3)
+				{
+					lastDirection -= 4;
+				}
 				
 				
 				int index = -1;
@@ -1900,7 +1899,7 @@ public class MagicLockPuzzle : MonoBehaviour
     private bool m_IsInit = false;
 
     //Game Data
-    private DifficultySettings.SDifficulty m_Difficulty;
+    private DifficultySettings.SDifficulty m_Difficulty = new DifficultySettings.SDifficulty();
 	private Block.BlockDefinition[] m_InitialGrid = null;
 	private Block[] m_PlayGrid = null;
 	

@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Reflection;
 using UnityEngine;
 using Xunit;
 using E = Block.ERowDefinition;
@@ -85,6 +86,22 @@ public class RuleTests
 	public void Solver_FindsTheMinimum(string code, string answer)
 	{
 		Assert.Equal(answer, Program.Solve(code));
+	}
+
+	[Fact]
+	public void Shuffle_NeverTakesAMoveStraightBack()
+	{
+		MethodInfo mix = typeof(MagicLockPuzzle).GetMethod("MixPlayGrid", BindingFlags.NonPublic | BindingFlags.Instance);
+		for (int run = 0; run < 100; run++)
+		{
+			Block.BlockDefinition[] grid = new Block.BlockDefinition[10];
+			for (int i = 0; i < grid.Length; i++)
+			{
+				grid[i] = i == 4 ? null : new Block.BlockDefinition();
+			}
+			mix.Invoke(new MagicLockPuzzle(), new object[] { grid, 2, false });
+			Assert.NotNull(grid[4]);
+		}
 	}
 
 	[Fact]
@@ -234,9 +251,33 @@ public class RuleTests
 		return puzzle;
 	}
 
+	/// <summary>
+	/// Plays Beginner level 1 from the level screen as the session's third game, with its table
+	/// row's ad probability set for the while.
+	/// </summary>
+	private static bool ThirdBeginnerGameShowsAd(float adProbability)
+	{
+		Play.NewProfile();
+		DifficultySettings.SDifficulty row = DifficultySettings.GetDifficulty("Beginner", 0);
+		float kept = row.m_AdProbability;
+		row.m_AdProbability = adProbability;
+		try
+		{
+			Play.SetSessionGames("m_NormalModeGamesThisSession", 2);
+			Play.Do("tap Play", "tap Beginner", "tap 1");
+			return Play.Find<MagicLockPuzzle>().IsAdShownAfterLevel();
+		}
+		finally
+		{
+			row.m_AdProbability = kept;
+		}
+	}
+
 	[Fact]
 	public void Ads_EveryThirdGameInTheFreeGame_NeverInTheFullGame()
 	{
+		Assert.False(ThirdBeginnerGameShowsAd(0f));
+		Assert.True(ThirdBeginnerGameShowsAd(0.3f));
 		Assert.False(PlayNormalGame(0).IsAdShownAfterLevel());
 		MagicLockPuzzle third = PlayNormalGame(2);
 		Assert.True(third.IsAdShownAfterLevel());
