@@ -485,7 +485,9 @@ public static class Prefabs
 
 	private static GameObject QuitWindow()
 	{
-		return Dialog<QuitWindow>("Do you want to quit?", "Yes", "OKButton", "No").gameObject;
+		QuitWindow window = Dialog<QuitWindow>("Do you want to quit?", "Yes", "OKButton", "No");
+		window.transform.GetChild(1).GetChild(2).GetComponent<ControllableElement>().m_Selected = true;
+		return window.gameObject;
 	}
 
 	private static GameObject AnalyticsWindow()
@@ -513,7 +515,7 @@ public static class Prefabs
 		GameObject panel = Window(root, window);
 		Label(panel, "Text", "Do you like the game? Rate it!", 0, 150);
 		Button(panel, "RateButton", window, "RateTheApp", 0, 50, "Rate");
-		Button(panel, "LaterButton", window, "RemindMeLater", 0, -50, "Remind me later");
+		Button(panel, "LaterButton", window, "RemindMeLater", 0, -50, "Remind me later").GetComponent<ControllableElement>().m_Selected = true;
 		Button(panel, "NeverButton", window, "LeaveMeAlone", 0, -150, "Leave me alone");
 		return root;
 	}

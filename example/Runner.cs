@@ -9,6 +9,7 @@ using UnityEngine;
 public static class Runner
 {
 	public const float FRAME = 1f / 30f;
+	private const int DRAG_FRAMES = 15;
 
 	/// <summary>
 	/// Registers the prefabs and the scene builder, builds the Main scene and runs until idle.
@@ -157,9 +158,10 @@ public static class Runner
 	{
 		GameObject go = Touchable(name);
 		go.SendMessage("OnPress", true);
-		for (int i = 0; i < 5; i++)
+		// Half a second, as a finger takes, so that drags in a row are not a double tap.
+		for (int i = 0; i < DRAG_FRAMES; i++)
 		{
-			go.SendMessage("OnDrag", new Vector2(dx / 5f, dy / 5f));
+			go.SendMessage("OnDrag", new Vector2(dx / DRAG_FRAMES, dy / DRAG_FRAMES));
 			Engine.Frame(FRAME);
 		}
 		go.SendMessage("OnDragEnd");
@@ -238,7 +240,10 @@ public static class Runner
 		{
 			if (label.text.Trim().Length > 0)
 			{
-				sb.AppendLine("  " + label.transform.parent.name + "/" + label.name + ": " + label.text);
+				// A level button's stars follow its number: * for each one earned, - for the rest.
+				LevelButton level = label.transform.parent.GetComponent<LevelButton>();
+				string levelStars = level != null ? " " + string.Concat(level.m_Stars.Select(star => star.activeSelf ? "*" : "-")) : string.Empty;
+				sb.AppendLine("  " + label.transform.parent.name + "/" + label.name + ": " + label.text + levelStars);
 			}
 		}
 		return sb.ToString();

@@ -72,13 +72,13 @@ public class JobTests
 		Assert.Equal("LevelScreen", Play.Screen);
 		LevelButton[] levels = (LevelButton[])Object.FindObjectsOfType(typeof(LevelButton));
 		Assert.Equal(20, levels.Length);
-		Assert.True(levels[2].m_Stars[1].activeSelf);
-		Assert.False(levels[2].m_Stars[2].activeSelf);
+		Assert.True(Play.Shows("Number: 3 **-"));
 		Assert.Equal(" 2/60", Play.Find<LevelScreen>().m_LevelProgress.text);
 
 		Player.SetLevelNr(19);
 		Play.Do("back", "tap Beginner");
 		Assert.NotNull(Play.Find<RateWindow>());
+		Assert.Equal("LaterButton", Play.Highlight);
 		Play.Do("tap Leave me alone");
 		Assert.Null(Play.Find<RateWindow>());
 		Assert.Equal(1, PlayerPrefs.GetInt("SuppressRateAppScreen"));
@@ -105,6 +105,10 @@ public class JobTests
 		Play.Do("tap ResetButton");
 		Assert.Equal("000", puzzle.m_MovesLabel.text);
 		Assert.False(MagicLockPuzzle.IsPuzzleSolved());
+		Play.Do("drag cell3 0 150", "drag cell1 0 -150");
+		Assert.Equal("002", puzzle.m_MovesLabel.text);
+		Play.Do("tap cell3", "tap cell3");
+		Assert.Equal("003", puzzle.m_MovesLabel.text);
 	}
 
 	[Fact]
@@ -269,6 +273,9 @@ public class JobTests
 	public void Quit_BackOpensTheQuitWindowAndBackAgainQuits()
 	{
 		Play.NewProfile();
+		Play.Do("back", "select");
+		Assert.Null(Play.Find<QuitWindow>());
+		Assert.Equal("MainMenu", Play.Screen);
 		Play.Do("back");
 		Assert.NotNull(Play.Find<QuitWindow>());
 		Assert.False(Engine.QuitRequested);
