@@ -170,6 +170,7 @@ public class AdSystem : MonoBehaviour
 		}
 
 		m_InterstitialRetryAllowed = false;
+		CancelInvoke("LoadInterstitial");
 		
 		// If nothing loaded in time, the listener is called at once instead of blocking the
 		// player.
@@ -215,11 +216,11 @@ public class AdSystem : MonoBehaviour
         {
             Debug.LogWarning("Interstitial Loading FAILED");
             m_InterstitialLoaded = false;
-            // Retries only until a show attempt or a received ad clears the flag, so a failed load
-            // doesn't loop forever once a show has been tried.
+            // Retries after RetryTime seconds, until a show attempt or a received ad clears the
+            // flag, so a failed load doesn't loop forever.
             if (m_InterstitialRetryAllowed)
             {
-                LoadInterstitial();
+                Invoke("LoadInterstitial", RetryTime);
             }
         }
         else
@@ -518,8 +519,8 @@ public class AdSystem : MonoBehaviour
 		{
 			HideBanner();
 		}
-		// Delayed unload so a quick ShowBanner or LoadBanner in between can cancel it by clearing
-		// m_UnloadBanner.
+		// Delayed unload so a ShowBanner or LoadBanner during its second wait can cancel it by
+		// clearing m_UnloadBanner.
 		StartCoroutine("UnloadAfterWaitTime", 10f);
 	}
 
@@ -560,6 +561,8 @@ public class AdSystem : MonoBehaviour
 		//cached variables
 		m_RetryBannerLoadingTimer = -1;   // Amount of time to wait before trying to load banner again after load failure
 		m_BannerLoadingInProgress = false;
+		// A banner shown during the first wait goes too, so UpdateBanner loads it again.
+		HideBanner();
 
 		if(Application.platform == RuntimePlatform.WindowsPlayer || Application.platform == RuntimePlatform.WindowsEditor)
 		{

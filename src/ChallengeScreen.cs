@@ -521,7 +521,7 @@ public class ChallengeScreen : GameScreen {
 			return;
 		}
 		
-		Vector3 relativeWayPoint = m_ScrollView.transform.worldToLocalMatrix.MultiplyPoint3x4(m_Friends[m_Friends.size-1].transform.position);
+		Vector3 relativeWayPoint = m_ScrollView.transform.worldToLocalMatrix.MultiplyPoint3x4(m_Friends[Idx].transform.position);
 		
 		SpringPanel sp = SpringPanel.Begin (m_ScrollView.gameObject, -relativeWayPoint, 5.0f);
 		sp.onFinished += OnScrollFinished;

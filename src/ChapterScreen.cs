@@ -86,7 +86,11 @@ public class ChapterScreen : GameScreen {
 		
 		if (ScreenSystem.m_Instance.m_ControllerInput.m_ControllerInputAllowed)
 		{
-			m_Chapters[0].GetComponent<ControllableElement>().m_Selected = true;
+			m_Chapters[m_CurrentChapter].GetComponent<ControllableElement>().m_Selected = true;
+		}
+		else
+		{
+			JumpToChapter(m_CurrentChapter, 10);
 		}
 
 		ScreenSystem.m_Instance.m_ControllerInput.UpdateElements(null, true);

@@ -272,9 +272,8 @@ public class ControllerInput : MonoBehaviour {
 			if (analogStickMovementDirection == MoveDirection.Left || analogStickMovementDirection == MoveDirection.Right)
 			{
 				// Left and Right on a selected slider move the slider itself rather than the
-				// selection. This dereferences m_SelectedElement, so an element must already be
-				// selected.
-				if (m_SelectedElement.m_PuzzleSlider)
+				// selection.
+				if (m_SelectedElement != null && m_SelectedElement.m_PuzzleSlider)
 				{
 					MoveSlider(analogStickMovementDirection);
 				}
@@ -360,6 +359,11 @@ public class ControllerInput : MonoBehaviour {
 	/// pressed. Only if it cannot does the highlight move to the nearest element that way.
 	/// </summary>
 	public void UpdateSelection(Vector3 direction){
+		// With nothing selected there is no element to move from.
+		if (m_SelectedElement == null){
+			return;
+		}
+
 		//Changes for autonomous block
 		if (m_SelectedElement.m_PuzzleBlock){
 
@@ -467,7 +471,7 @@ public class ControllerInput : MonoBehaviour {
 	/// </summary>
 	public ControllableElement GetClosestElement(Vector3 direction){
 		//Calculate the angle from our direction vector to the element vector to see which has the closest angle
-		float threshold = Mathf.Cos(45);
+		float threshold = Mathf.Cos(45 * Mathf.Deg2Rad);
 		
 		//We will caculate all elements logic to see if they're in our Direction (inside the Threshold)
 		BetterList<ControllableElement> elementsInTHreshold = new BetterList<ControllableElement>();

@@ -32,7 +32,10 @@ public class LevelScreen : GameScreen {
 		m_TweenIn.enabled = true;
 		m_TweenIn.PlayForward();
 		
-		Analytics.gua.sendAppScreenHit("Level_" + Player.GetChapterID());
+		if(!Analytics.gua.analyticsDisabled)
+		{
+			Analytics.gua.sendAppScreenHit("Level_" + Player.GetChapterID());
+		}
 
 	}
 	

@@ -322,11 +322,10 @@ public class NewRankScreen : GameScreen
 
 	public static int GetRankForXP(int XP)
 	{
-		// Integer division happens before the square root, so the result steps in whole values; XP
-		// 100 gives sqrt(6) - 1.5, truncated to 0. Capped at 999.
-		float rank = (Mathf.Sqrt((4 * XP + 225) / 100)) - 1.5f;
+		// Inverse of GetTotalXPNeededForRank: XP 100 gives sqrt(6.25) - 1.5 = 1. Capped at 999.
+		double rank = System.Math.Sqrt((4 * XP + 225) / 100.0) - 1.5;
 		
-		return (int)Mathf.Min(999.0f, rank);
+		return (int)System.Math.Min(999.0, rank);
 	}
 	
 	public void TweenOutDone()

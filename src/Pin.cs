@@ -134,6 +134,7 @@ public class Pin : MonoBehaviour
 		tempButton.normalSprite = "pinpusher_red";
 		tempButton.SetState(UIButtonColor.State.Normal, true);
 		tempButton.isEnabled = true;
+		tempButton.enabled = true;
 		
 		UIButtonScale tempButtonScale = m_EndPiece.GetComponent<UIButtonScale>();
 		tempButtonScale.enabled = true;

@@ -34,6 +34,10 @@ public class JobTests
 		Assert.Equal("ChapterScreen", Play.Screen);
 		Play.Do("back");
 		Assert.Equal("MainMenu", Play.Screen);
+
+		ScreenSystem.m_Instance.m_ControllerInput.m_SelectedElement = null;
+		ScreenSystem.m_Instance.m_ControllerInput.MoveSelection(ControllerInput.MoveDirection.Down);
+		Assert.Null(ScreenSystem.m_Instance.m_ControllerInput.m_SelectedElement);
 	}
 
 	[Fact]
@@ -61,6 +65,9 @@ public class JobTests
 		Play.Do("tap BuyButton", "back");
 		Assert.Equal("LevelScreen", Play.Screen);
 		Assert.Equal("Easy", Player.GetChapterID());
+
+		Play.Do("back", "down");
+		Assert.Equal(2, Play.Find<ChapterScreen>().m_CurrentChapter);
 	}
 
 	[Fact]

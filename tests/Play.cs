@@ -88,6 +88,6 @@ public static class Play
 	// Beginner level 1 ("10205bmUSESUBEsUsEs****"): two moves, the right pin, then the solve button.
 	public static readonly string[] SolveBeginner1 = { "right", "down", "left", "up", "right", "down", "right", "select", "left", "left", "up", "select" };
 
-	// The first premade challenge level: two moves, two slides, two pins, then the solve button.
-	public static readonly string[] SolveChallenge1 = { "down", "down", "right", "up", "up", "left", "down", "down", "select", "right", "back", "up", "right", "select", "left", "back", "right", "select", "left", "left", "down", "left", "select", "up", "up", "select" };
+	// The first premade challenge level: two moves, two slides, two pins, then the solve button (straight above the left pin).
+	public static readonly string[] SolveChallenge1 = { "down", "down", "right", "up", "up", "left", "down", "down", "select", "right", "back", "up", "right", "select", "left", "back", "right", "select", "left", "left", "down", "left", "select", "up", "select" };
 }

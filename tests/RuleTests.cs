@@ -150,6 +150,7 @@ public class RuleTests
 			int xp = ChallengeScreen.GetTotalXPNeededForRank(rank);
 			Assert.Equal(rank, ChallengeScreen.GetRankForXP(xp));
 			Assert.Equal(rank - 1, ChallengeScreen.GetRankForXP(xp - 1));
+			Assert.Equal(rank, NewRankScreen.GetRankForXP(xp));
 			Assert.Equal(xp - ChallengeScreen.GetTotalXPNeededForRank(rank - 1), ChallengeScreen.GetDeltaXPNeededForRank(rank));
 		}
 		Assert.Equal(999, ChallengeScreen.GetRankForXP(int.MaxValue / 8));

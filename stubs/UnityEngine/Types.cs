@@ -163,6 +163,8 @@ namespace UnityEngine
 
 	public static class Mathf
 	{
+		public const float Deg2Rad = (float)(Math.PI / 180);
+
 		public static float Sqrt(float f)
 		{
 			return (float)Math.Sqrt(f);
