@@ -322,10 +322,8 @@ public class NewRankScreen : GameScreen
 
 	public static int GetRankForXP(int XP)
 	{
-		// Inverse of GetTotalXPNeededForRank: XP 100 gives sqrt(6.25) - 1.5 = 1. Capped at 999.
-		double rank = System.Math.Sqrt((4 * XP + 225) / 100.0) - 1.5;
-		
-		return (int)System.Math.Min(999.0, rank);
+		// Same ranks as the challenge screen: XP 100 gives rank 1. Capped at 999.
+		return ChallengeScreen.GetRankForXP(XP);
 	}
 	
 	public void TweenOutDone()
