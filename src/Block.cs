@@ -60,7 +60,7 @@ public class Block : MonoBehaviour
 
 		private ERowDefinition GetRandomRow()
 		{
-			int emptyOdds = 2;
+			int bothOdds = 2;
 			int slotOdds = 5;
 			int blockOdds = 6;
 			int sliderSmallOdds = 8;
@@ -69,22 +69,22 @@ public class Block : MonoBehaviour
 			// The weights sum to 29 and Random.Range(int, int) excludes the top value, giving
 			// 0..28. The checks below cover 0-7, 8-9, 10-14, 15-20 and 21-28, so every value
 			// returns before the log line.
-			int margin = emptyOdds + slotOdds + blockOdds + sliderSmallOdds + sliderLargeOdds;
+			int margin = bothOdds + slotOdds + blockOdds + sliderSmallOdds + sliderLargeOdds;
 			int valueToUse = Random.Range(0, margin);
 			// SMALL SLIDER
-			if (valueToUse < sliderLargeOdds)
+			if (valueToUse < sliderSmallOdds)
 			{
 				return ERowDefinition.SmallSlider;
 			}
 
-			valueToUse -= sliderLargeOdds;
+			valueToUse -= sliderSmallOdds;
 			// BOTH ROWS
-			if (valueToUse < emptyOdds)
+			if (valueToUse < bothOdds)
 			{
 				return ERowDefinition.Both;
 			}
 
-			valueToUse -= emptyOdds;
+			valueToUse -= bothOdds;
 			// BLOCK WITH LEFT OR RIGHT OPENING
 			if (valueToUse < slotOdds)
 			{
@@ -100,12 +100,12 @@ public class Block : MonoBehaviour
 
 			valueToUse -= blockOdds;
 			// LARGE SLIDER
-			if (valueToUse < sliderSmallOdds)
+			if (valueToUse < sliderLargeOdds)
 			{
 				return ERowDefinition.LargeSlider;
 			}
 
-			valueToUse -= sliderSmallOdds;
+			valueToUse -= sliderLargeOdds;
 
 			Debug.LogError("Something went wrong with the odds during block creation. Please fix your math. Rand: " + valueToUse);
 			return ERowDefinition.Empty;
@@ -649,15 +649,15 @@ public class Block : MonoBehaviour
 	private void FlipChildrenSprites()
 	{
 		UISprite[] all = GetComponentsInChildren<UISprite>();
-		foreach (var i in all)
+		foreach (var sprite in all)
 		{
-			if (i.flip == UIBasicSprite.Flip.Nothing || i.flip == UIBasicSprite.Flip.Vertically)
+			if (sprite.flip == UIBasicSprite.Flip.Nothing || sprite.flip == UIBasicSprite.Flip.Vertically)
 			{
-				i.flip = (m_IsRotated ? UIBasicSprite.Flip.Vertically : UIBasicSprite.Flip.Nothing);
+				sprite.flip = (m_IsRotated ? UIBasicSprite.Flip.Vertically : UIBasicSprite.Flip.Nothing);
 			}
-			else if (i.flip == UIBasicSprite.Flip.Horizontally || i.flip == UIBasicSprite.Flip.Both)
+			else if (sprite.flip == UIBasicSprite.Flip.Horizontally || sprite.flip == UIBasicSprite.Flip.Both)
 			{
-				i.flip = (m_IsRotated ? UIBasicSprite.Flip.Both : UIBasicSprite.Flip.Horizontally);
+				sprite.flip = (m_IsRotated ? UIBasicSprite.Flip.Both : UIBasicSprite.Flip.Horizontally);
 			}
 		}
 	}
@@ -665,9 +665,9 @@ public class Block : MonoBehaviour
 	void BringToFront()
 	{
 		UIWidget[] all = GetComponentsInChildren<UIWidget>();
-		foreach (var i in all)
+		foreach (var widget in all)
 		{
-			i.depth += 20;
+			widget.depth += 20;
 		}
 		GetComponent<UIWidget>().depth += 20;
 	}
@@ -675,9 +675,9 @@ public class Block : MonoBehaviour
 	void ReturnToBack()
 	{
 		UIWidget[] all = GetComponentsInChildren<UIWidget>();
-		foreach (var i in all)
+		foreach (var widget in all)
 		{
-			i.depth -= 20;
+			widget.depth -= 20;
 		}
 		GetComponent<UIWidget>().depth -= 20;
 	}

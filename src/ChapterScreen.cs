@@ -67,15 +67,15 @@ public class ChapterScreen : GameScreen {
 		AddChapter("Hard");
 		AddChapter("Expert");
 
-		string currenctChapterID = Player.GetChapterID();
+		string currentChapterID = Player.GetChapterID();
 		// An unknown chapter ID leaves m_CurrentChapter at its existing value.
-		if (currenctChapterID == "Beginner") m_CurrentChapter = 0;
-		if (currenctChapterID == "Easy") m_CurrentChapter = 1;
-		if (currenctChapterID == "Easy 2") m_CurrentChapter = 2;
-		if (currenctChapterID == "Medium") m_CurrentChapter = 3;
-		if (currenctChapterID == "Medium 2") m_CurrentChapter = 4;
-		if (currenctChapterID == "Hard") m_CurrentChapter = 5;
-		if (currenctChapterID == "Expert") m_CurrentChapter = 6;
+		if (currentChapterID == "Beginner") m_CurrentChapter = 0;
+		if (currentChapterID == "Easy") m_CurrentChapter = 1;
+		if (currentChapterID == "Easy 2") m_CurrentChapter = 2;
+		if (currentChapterID == "Medium") m_CurrentChapter = 3;
+		if (currentChapterID == "Medium 2") m_CurrentChapter = 4;
+		if (currentChapterID == "Hard") m_CurrentChapter = 5;
+		if (currentChapterID == "Expert") m_CurrentChapter = 6;
 
 		// The up/down buttons are hidden on these device models.
 		if(SystemInfo.deviceModel.Equals("Amazon AFTB") || SystemInfo.deviceModel.Equals("Amazon AFTM"))

@@ -474,7 +474,7 @@ public class ControllerInput : MonoBehaviour {
 		float threshold = Mathf.Cos(45 * Mathf.Deg2Rad);
 		
 		//We will caculate all elements logic to see if they're in our Direction (inside the Threshold)
-		BetterList<ControllableElement> elementsInTHreshold = new BetterList<ControllableElement>();
+		BetterList<ControllableElement> elementsInThreshold = new BetterList<ControllableElement>();
 
 		if (m_AllElements.size == 0){
 			return null;
@@ -487,12 +487,12 @@ public class ControllerInput : MonoBehaviour {
 				elementPos.Normalize();
 				float dot = Vector3.Dot(direction,elementPos);
 				if (dot > threshold){
-					elementsInTHreshold.Add(controllableElement);
+					elementsInThreshold.Add(controllableElement);
 				}
 			}
 		}
 
-		if ( elementsInTHreshold.size == 0)
+		if ( elementsInThreshold.size == 0)
 			return null;
 		
 		// -1 marks "no candidate yet", so the first element inside the cone is always taken.
@@ -500,7 +500,7 @@ public class ControllerInput : MonoBehaviour {
 		ControllableElement newSelectedElement = null;
 		
 		//Find nearest element
-		foreach (ControllableElement controllableElement in elementsInTHreshold){
+		foreach (ControllableElement controllableElement in elementsInThreshold){
 			Vector3 elementPos = controllableElement.transform.position - m_SelectedElement.transform.position;
 			if (lowestDist < 0.0f || elementPos.magnitude < lowestDist){
 				lowestDist = elementPos.magnitude;

@@ -378,7 +378,7 @@ public class MagicLockPuzzle : MonoBehaviour
 		Block.BlockDefinition[] grid = null;
 		string levelString = string.Empty;
 
-		bool solveable = true;
+		bool solvable = true;
 		m_ActivePinIndices.Clear();
 
 		int playerChallengeModeXP = Player.GetPlayerChallengeModeXP();
@@ -388,10 +388,10 @@ public class MagicLockPuzzle : MonoBehaviour
 		int maxPins = DifficultySettings.GetPinCountForTitleRank(titleRanks);
 
 
-		while(m_ActivePinIndices.Count == 0 || !solveable)
+		while(m_ActivePinIndices.Count == 0 || !solvable)
 		{
 			attempts++;
-			solveable = true;
+			solvable = true;
 
 			PuzzleLog("Attempting to generate puzzle. Attempt #" + attempts);
 
@@ -490,37 +490,37 @@ public class MagicLockPuzzle : MonoBehaviour
 			// Both star limits are written as 0 here; the string is rebuilt at 476 with the
 			// solver's result.
 			levelString = GetLevelStringFromGrid(grid);
-			int allPuzzleMinSoluns = -1;
-			m_PuzzleSolver.FindBestSolutionForPuzzle(levelString, out allPuzzleMinSoluns);
+			int minMoveCount = -1;
+			m_PuzzleSolver.FindBestSolutionForPuzzle(levelString, out minMoveCount);
 
-			if (allPuzzleMinSoluns < 0)
+			if (minMoveCount < 0)
             {
 				Debug.LogWarning("****** Puzzle has no valid solution! ******");
             }
 
 			if(Player.GetChapterID().CompareTo("ChallengeMode") == 0 )
 			{
-				if(allPuzzleMinSoluns < 1)
+				if(minMoveCount < 1)
 				{
-					solveable = false;
+					solvable = false;
 				}
 				
-				if(allPuzzleMinSoluns > maxMoves)
+				if(minMoveCount > maxMoves)
 				{
-					solveable = false;
+					solvable = false;
 				}
 
 				if(m_ActivePinIndices.Count > maxPins)
 				{
-					solveable= false;
+					solvable= false;
 				}
 
 			} 
 
 			// The three-star goal is the solver's minimum move count, and the two-star goal allows
 			// three extra moves. With a minimum of 7, that gives 7 and 10.
-			m_ThreeStarMax =  allPuzzleMinSoluns; 
-			m_TwoStarMax = allPuzzleMinSoluns + 3;
+			m_ThreeStarMax =  minMoveCount; 
+			m_TwoStarMax = minMoveCount + 3;
 			levelString = GetLevelStringFromGrid(grid);
 
 		}
@@ -724,7 +724,7 @@ public class MagicLockPuzzle : MonoBehaviour
 			otherSideIdx = correctedIdx;
 		}
 		
-		bool otherPinAcive = this.m_ActivePinIndices.Contains(otherSideIdx);
+		bool otherPinActive = this.m_ActivePinIndices.Contains(otherSideIdx);
 		
 		// Row offset +1 skips the top row, which has no pins.
 		Block.ERowDefinition leftRow = grid[row * 2].m_Rows[pin];
@@ -735,12 +735,12 @@ public class MagicLockPuzzle : MonoBehaviour
 		if(rightSide)
 		{
 			rightPin = true;
-			leftPin = otherPinAcive;
+			leftPin = otherPinActive;
 		}
 		else
 		{
 			leftPin = true;
-			rightPin = otherPinAcive;
+			rightPin = otherPinActive;
 		}
 
 		return CheckIfPinsMatchBlockRow(leftPin, rightPin, rightRow, leftRow);

@@ -281,7 +281,7 @@ public class NewRankScreen : GameScreen
 		NGUITools.SetActive(m_ShareButton, false);
 		
 		string message = "";
-		string link = Localization.Get("FB_NewRank_LinkText");
+		string linkCaption = Localization.Get("FB_NewRank_LinkText");
 		
 		string title = Localization.Get("Title_" + m_NewTitle);
 		string name = "";
@@ -297,10 +297,10 @@ public class NewRankScreen : GameScreen
 			message = Localization.Get("FB_NewRank_Content");
 		}
 		
-		string picture = "http://www.game-home.example";
-		string imagepic = "http://www.studio-site.example/games/UnlockIt/Icon_256.jpg";
+		string link = "http://www.game-home.example";
+		string picture = "http://www.studio-site.example/games/UnlockIt/Icon_256.jpg";
 		
-		Facebook_Mgr.ShareOnFacebook(link, message, name, picture, imagepic);
+		Facebook_Mgr.ShareOnFacebook(linkCaption, message, name, link, picture);
 	}
 
 	/// <summary>

@@ -135,10 +135,10 @@ public class PuzzleSolver : MonoBehaviour
 		}
 	
 		
-		for (int Dir = 0; Dir < 4; Dir++)
+		for (int dir = 0; dir < 4; dir++)
 		{
 			// Dont go back to the previous position for speed gain
-			if((int)inverseDir == Dir)
+			if((int)inverseDir == dir)
 			{
 				continue;
 			}
@@ -146,14 +146,14 @@ public class PuzzleSolver : MonoBehaviour
 			// Remember the original info, so no need to copy strings and so on
 			int prevEmptySpacePos = m_temp_EmptySpaceId;
 			
-			string newPuzzle = MoveEmptySpaceInDirection(puzzleString, (EDirection)Dir);
+			string newPuzzle = MoveEmptySpaceInDirection(puzzleString, (EDirection)dir);
 			
 			// An empty string means the move would leave the grid.
 			if(newPuzzle.Length > 0)
 			{
 				int stepCount = currStepCount + 1;
 				
-				SolvePuzzleRecursively(newPuzzle, (EDirection)Dir, stepCount);
+				SolvePuzzleRecursively(newPuzzle, (EDirection)dir, stepCount);
 			}
 			
 			m_temp_EmptySpaceId = prevEmptySpacePos;
@@ -217,7 +217,7 @@ public class PuzzleSolver : MonoBehaviour
 
 			string retPuzzleString = puzzleString;
 			
-			string belowBlock = GetBlockFromString(m_temp_EmptySpaceId - 2, ref puzzleString);
+			string aboveBlock = GetBlockFromString(m_temp_EmptySpaceId - 2, ref puzzleString);
 			
 			// The higher offset is removed first so the lower offset is still valid. Inserts go
 			// lower first for the same reason.
@@ -225,7 +225,7 @@ public class PuzzleSolver : MonoBehaviour
 			retPuzzleString = retPuzzleString.Remove(GetBlockStringIndex(m_temp_EmptySpaceId - 2), 4);
 			m_temp_EmptySpaceId = m_temp_EmptySpaceId - 2;
 			retPuzzleString = retPuzzleString.Insert(GetBlockStringIndex(m_temp_EmptySpaceId), "****");
-			retPuzzleString = retPuzzleString.Insert(GetBlockStringIndex(m_temp_EmptySpaceId + 2), belowBlock);
+			retPuzzleString = retPuzzleString.Insert(GetBlockStringIndex(m_temp_EmptySpaceId + 2), aboveBlock);
 
 			return retPuzzleString;
 		}
@@ -345,40 +345,40 @@ public class PuzzleSolver : MonoBehaviour
 		for(int i=0;i<m_temp_RowCount;i++)
 		{
 			// Rows are stored in this order (1. 2. 5. 6.) (3. 4. 7. 8.) (9. 10. 13. 14.) (11. 12. 15. 16.) (17. 18. 21. 22.) (19. 20. 23. 24.)
-			int topRowIndex = (i+1)*2;
-			int bottomRowIndex = (i+1)*2+1;
+			int leftBlockIndex = (i+1)*2;
+			int rightBlockIndex = (i+1)*2+1;
 			
-			string topRowStr = GetBlockFromString(topRowIndex, ref puzzleString);
-			string bottomRowStr = GetBlockFromString(bottomRowIndex, ref puzzleString);
+			string leftBlockStr = GetBlockFromString(leftBlockIndex, ref puzzleString);
+			string rightBlockStr = GetBlockFromString(rightBlockIndex, ref puzzleString);
 			
-			Block.BlockDefinition topBlock = new Block.BlockDefinition();
-			Block.BlockDefinition bottomBlock = new Block.BlockDefinition();
+			Block.BlockDefinition leftBlock = new Block.BlockDefinition();
+			Block.BlockDefinition rightBlock = new Block.BlockDefinition();
 			
-			topBlock.ReadFromString(topRowStr);
-			bottomBlock.ReadFromString(bottomRowStr);
+			leftBlock.ReadFromString(leftBlockStr);
+			rightBlock.ReadFromString(rightBlockStr);
 			
 			// Check if this row has any pins on it
 			for(int pinRow = 0; pinRow < 3; pinRow++)
 			{
 				// Each block row has 3 pin rows. Pin indices 0..11 are on one side and 12..23 on
 				// the other.
-				int currRow = (i * 3) + pinRow;
-				int bottomRow = currRow + 12;
+				int leftPinIndex = (i * 3) + pinRow;
+				int rightPinIndex = leftPinIndex + 12;
 				
-				bool pinIndex = IsPinSet(currRow, puzzleString);
-				bool topIndex = IsPinSet(bottomRow, puzzleString);
+				bool leftPin = IsPinSet(leftPinIndex, puzzleString);
+				bool rightPin = IsPinSet(rightPinIndex, puzzleString);
 				
-				Block.ERowDefinition topDef = topBlock.GetRow(pinRow);
-				Block.ERowDefinition bottomDef = bottomBlock.GetRow(pinRow);
+				Block.ERowDefinition leftRow = leftBlock.GetRow(pinRow);
+				Block.ERowDefinition rightRow = rightBlock.GetRow(pinRow);
 				
 				// A pin row with no pins places no constraint on the blocks.
-				if(!pinIndex && !topIndex)
+				if(!leftPin && !rightPin)
 				{
 					// Nothing to do here, no pins in this row
 					continue;
 				}
 				
-				if(!MagicLockPuzzle.CheckIfPinsMatchBlockRow(pinIndex, topIndex, bottomDef, topDef))
+				if(!MagicLockPuzzle.CheckIfPinsMatchBlockRow(leftPin, rightPin, rightRow, leftRow))
 				{
 					return false;
 				}
@@ -395,9 +395,9 @@ public class PuzzleSolver : MonoBehaviour
 		for(int i=0;i<m_temp_PinCount;i++)
 		{
 			// Each pin letter is turned into a pin index through LETTERLOOKUP.
-			int PinIndex = MagicLockPuzzle.LETTERLOOKUP.IndexOf(puzzleString[6+i]);
+			int pinIndex = MagicLockPuzzle.LETTERLOOKUP.IndexOf(puzzleString[6+i]);
 			
-			if(PinIndex == index)
+			if(pinIndex == index)
 			{
 				return true;
 			}
