@@ -60,7 +60,7 @@ public class ChallengeScreen : GameScreen {
 	    // it while it is open.
 	    if (!Player.HasSeenChallengeWindow())
 	    {
-            m_WelcomeScreenWindow = (GameObject)NGUITools.AddChild(ScreenSystem.m_Instance.m_UIRoot.gameObject, m_WelcomeScreenPrefab);
+            m_WelcomeScreenWindow = NGUITools.AddChild(ScreenSystem.m_Instance.m_UIRoot.gameObject, m_WelcomeScreenPrefab);
             m_WelcomeScreenWindow.GetComponent<ChallengeWelcomeWindow>().OnCloseCallback += OnWelcomeWindowClosed;
             m_WelcomeWindowOpen = true;
 	    }
@@ -265,7 +265,7 @@ public class ChallengeScreen : GameScreen {
 		int currentRankXP = myPlayerXP - GetTotalXPNeededForRank(oldRank);
 		int deltaRoundXP = GetDeltaXPNeededForRank(oldRank + 1);
 		
-		float progress = (float)currentRankXP / (float)deltaRoundXP;
+		float progress = (float)currentRankXP / deltaRoundXP;
 		
 		// A previous XP of -1 means there was no game to animate. Otherwise the bar animates from
 		// the old XP to the new XP inside the same rank.
@@ -291,7 +291,7 @@ public class ChallengeScreen : GameScreen {
 					
 					int previousRankXP = myPrevPlayerXP - GetTotalXPNeededForRank(oldRank);
 					
-					SetProgressBarValue((float)previousRankXP / (float)deltaRoundXP);
+					SetProgressBarValue((float)previousRankXP / deltaRoundXP);
 					
 					StartCoroutine("StartProgressAnimation");
 				}

@@ -140,8 +140,7 @@ public class DragableBlock : UIDragObject
 			return 0;
 		}
 
-		float distToStart = (transform.position - m_MinPos.position).magnitude;		
-		return distToStart;	
+		return (transform.position - m_MinPos.position).magnitude;
 	}
 	
 	public bool CanMove()

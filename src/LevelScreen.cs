@@ -187,7 +187,7 @@ public class LevelScreen : GameScreen {
       	// The rating window opens only when the current level number is 19.
       	if(Player.GetLevelNr() == 19)
       	{
-          m_AppRateWindow = (GameObject)NGUITools.AddChild(ScreenSystem.m_Instance.m_UIRoot.gameObject, Resources.Load("UIElements/RateWindow") as GameObject);
+          m_AppRateWindow = NGUITools.AddChild(ScreenSystem.m_Instance.m_UIRoot.gameObject, Resources.Load("UIElements/RateWindow") as GameObject);
           m_AppRateWindow.GetComponent<RateWindow>().OnCloseCallback += OnRateWindowClosed;
 
           m_AppRateWindowOpen = true;
@@ -202,7 +202,7 @@ public class LevelScreen : GameScreen {
 	private void StartChapter(string chapterID)
 	{	
 		// The chapter ID is not used. Every chapter builds the same 20 buttons, numbered 0 to 19.
-		for(int i = 0; i < 20; i++) {
+		for(int i = 0; i < Player.LEVELS_PER_CHAPTER; i++) {
 			m_Levels.Add(NGUITools.AddChild(m_LevelGrid.gameObject, m_LevelButtonPrefab));
 			
 			m_Levels[i].transform.GetChild(0).GetComponent<LevelButton>().InitLevelButton(i);

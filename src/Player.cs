@@ -10,7 +10,7 @@ using Facebook.MiniJSON;
 /// </summary>
 public class Player : MonoBehaviour
 {
-	private const int LEVELS_PER_CHAPTER = 20;
+	public const int LEVELS_PER_CHAPTER = 20;
 
 	private static Player s_Instance = null;
 

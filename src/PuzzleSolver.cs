@@ -63,9 +63,8 @@ public class PuzzleSolver : MonoBehaviour
 	{
 		InitWithPuzzleString(puzzleString);
 
-		string tempPuzzle = puzzleString;
 		m_temp_TotalRecursionCounter = 0;
-		SolvePuzzleRecursively(tempPuzzle, EDirection.eNone, 0);
+		SolvePuzzleRecursively(puzzleString, EDirection.eNone, 0);
 
 		if(m_minMoveCount == 28)
 		{

@@ -98,7 +98,7 @@ public class ScreenSystem : MonoBehaviour
 
 	public bool IsTVScreen()
 	{
-		float aspectRatio = (float)Screen.width / (float)Screen.height;
+		float aspectRatio = (float)Screen.width / Screen.height;
 
 		// Wider than tall counts as TV/landscape. A square screen counts as portrait.
 		if(aspectRatio > 1.0f)
