@@ -9,8 +9,7 @@ using System;
 public class AdSystem : MonoBehaviour 
 { 
 	/// <summary>
-	/// Seconds to wait after a failed banner load before LoadBanner is called again from
-	/// UpdateBanner.
+	/// Seconds to wait after a failed banner or interstitial load before it is tried again.
 	/// </summary>
 	private const float RetryTime = 3f;
 

@@ -487,7 +487,7 @@ public class MagicLockPuzzle : MonoBehaviour
 			m_ThreeStarMax = 0;
 			m_TwoStarMax = 0;
 
-			// Both star limits are written as 0 here; the string is rebuilt at 476 with the
+			// Both star limits are written as 0 here; the string is rebuilt below with the
 			// solver's result.
 			levelString = GetLevelStringFromGrid(grid);
 			int minMoveCount = -1;

@@ -3,7 +3,7 @@ using UnityEngine;
 using Xunit;
 
 /// <summary>
-/// One test for each job of the plan, from the example's start to its result.
+/// One test for each job of the game, from the example's start to its result.
 /// </summary>
 public class JobTests
 {
